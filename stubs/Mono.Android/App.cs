@@ -120,7 +120,7 @@ namespace Android.App
         public StatusBarNotification[] GetActiveNotifications()
         {
             lock (posted)
-                return posted.Select(p => new StatusBarNotification(p.Key, p.Value)).ToArray();
+                return posted.Values.Select(n => new StatusBarNotification(n)).ToArray();
         }
     }
 }
@@ -129,8 +129,7 @@ namespace Android.Service.Notification
 {
     public class StatusBarNotification
     {
-        internal StatusBarNotification(int id, Android.App.Notification notification) { Id = id; Notification = notification; }
-        public int Id { get; }
+        internal StatusBarNotification(Android.App.Notification notification) { Notification = notification; }
         public Android.App.Notification Notification { get; }
     }
 }

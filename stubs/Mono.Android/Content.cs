@@ -21,7 +21,6 @@ namespace Android.Content
     {
         internal ComponentName(Type type) { Type = type; }
         internal Type Type { get; }
-        public string ClassName => Type.FullName;
     }
 
     public class Intent

@@ -28,7 +28,6 @@ namespace Android.Net.Wifi
     public class WifiManager
     {
         internal static volatile bool enabled = true;
-        public bool IsWifiEnabled => enabled;
         public bool SetWifiEnabled(bool enabled) { WifiManager.enabled = enabled; return true; }
     }
 }

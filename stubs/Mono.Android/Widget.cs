@@ -132,9 +132,8 @@ namespace Android.Widget
 
         public class ItemClickEventArgs : EventArgs
         {
-            public ItemClickEventArgs(AdapterView parent, View view, int position, long id) { Position = position; Id = id; }
+            public ItemClickEventArgs(AdapterView parent, View view, int position, long id) { Position = position; }
             public int Position { get; }
-            public long Id { get; }
         }
     }
 

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Threading;
 using Android.App;
 using Android.Content;
 using Android.Net.Wifi;
@@ -18,6 +19,7 @@ namespace RainAlarmAU.Tests
         [Fact]
         public void StartLoadsTheSavedSettingsAndShowsThemFromTheBoundService()
         {
+            Serve("IDR402.gif", Radar(60, 60, SKColors.Black));
             var activity = Launch(saved =>
             {
                 saved.radarURLIndex = UrlIndex("IDR402.gif");
@@ -30,6 +32,8 @@ namespace RainAlarmAU.Tests
             Assert.False(activity.FindViewById<CheckBox>(Resource.Id.wifiOnly).Checked);
             Assert.False(activity.FindViewById<CheckBox>(Resource.Id.majorRain).Checked);
             Assert.Equal("100x80", Shown(activity));
+            Thread.Sleep(500); // the one poll thread sleeps: this start polls nothing
+            Assert.Equal(100, SaveAndLoad.LoadBitmap("rainImage0").Width);
         }
 
         [Fact]
