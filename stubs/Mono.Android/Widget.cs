@@ -132,8 +132,7 @@ namespace Android.Widget
 
         public class ItemClickEventArgs : EventArgs
         {
-            public ItemClickEventArgs(AdapterView parent, View view, int position, long id) { Position = position; }
-            public int Position { get; }
+            public ItemClickEventArgs(AdapterView parent, View view, int position, long id) { }
         }
     }
 
