@@ -493,17 +493,15 @@ namespace RainAlarmAU
             }
         }
 
-        // Searches the whole option list, URLs included. A match at index n selects n + 1, so
-        // matching a name picks its URL. If nothing matches, curPosn equals the list length and
-        // the index falls past the end. The lookup in LoadRainImages then throws, and that
-        // exception is swallowed there.
+        // Searches the radar names, the even entries. A match at index n selects n + 1, its URL.
+        // If nothing matches, curPosn equals the list length and the selected radar stays.
         public void SetRadarName(string text)
         {
             // Sets the URL of the desired radar and then loads the data
             int curPosn = 0;
             foreach (string s in radarAutoCompleteOptions)
             {
-                if (string.Equals(text, s, StringComparison.OrdinalIgnoreCase))
+                if (curPosn % 2 == 0 && string.Equals(text, s, StringComparison.OrdinalIgnoreCase))
                 {
                     break;
                 }
@@ -511,7 +509,7 @@ namespace RainAlarmAU
             }
             // For example, matching "ACT - 64 km Canberra Radar" at index 0 gives 1, its URL.
             int newRadarName = curPosn + 1; // +1 selects the URL that follows the radar name
-            if (newRadarName != radarURLIndex)
+            if (newRadarName < radarAutoCompleteOptions.Length && newRadarName != radarURLIndex)
             {
                 radarURLIndex = newRadarName;
                 // Clearing the history means the next image is not compared against a different

@@ -100,6 +100,13 @@ namespace RainAlarmAU.Tests
             Assert.Equal(UrlIndex("IDR714.gif").ToString(), Saved("radarURLIndex"));
             Assert.False(File.Exists(Path.Combine(folder, "rainImage1")));
             Assert.Same(before, Posted());
+
+            // Text that names no radar, or a radar's URL, keeps the radar picked
+            var service = new RainAlarmService { radarURLIndex = UrlIndex("IDR714.gif") };
+            service.OnBind(null);
+            service.SetRadarName("Nowhere");
+            service.SetRadarName("http://www.bom.gov.au/radar/IDR713.gif");
+            Assert.Equal(UrlIndex("IDR714.gif"), service.radarURLIndex);
         }
 
         [Fact]
