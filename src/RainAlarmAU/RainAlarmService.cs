@@ -7,6 +7,7 @@ using Android.Media;
 using Android.Graphics;
 using System.Net;
 using Android.Net;
+using System.Runtime.CompilerServices;
 
 namespace RainAlarmAU
 {
@@ -344,7 +345,8 @@ namespace RainAlarmAU
         }
 
         // One poll cycle: fetch, skip if unchanged, shift the history, test the user's square,
-        // then persist.
+        // then persist. The poll thread and the bound activity take turns, one poll at a time.
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public void LoadRainImages()
         {
             if (loadOverWIFIOnly)
@@ -495,6 +497,7 @@ namespace RainAlarmAU
 
         // Searches the radar names, the even entries. A match at index n selects n + 1, its URL.
         // If nothing matches, curPosn equals the list length and the selected radar stays.
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public void SetRadarName(string text)
         {
             // Sets the URL of the desired radar and then loads the data
