@@ -241,8 +241,8 @@ namespace RainAlarmAU
                 myServiceThread = new Thread(() =>
                 {
                     // Loads, then sleeps the full interval. One cycle is the download and compare
-                    // time plus six minutes, and the loop never ends.
-                    while (true)
+                    // time plus six minutes, and the loop ends once the service is destroyed.
+                    while (myServiceThread == Thread.CurrentThread)
                     {
                         LoadRainImages();
                         Thread.Sleep(reloadRainInMS);
@@ -256,6 +256,7 @@ namespace RainAlarmAU
 
         public override void OnDestroy()
         {
+            myServiceThread = null; // Ends the poll loop when it wakes
             base.OnDestroy();
         }
 

@@ -52,7 +52,7 @@ while ((line = Console.ReadLine()) != null && line.Trim() != "quit")
     PrintScreen();
 }
 instrumentation.CallActivityOnDestroy(activity);
-// The service's poll thread never ends: leaving the screen ends the process, as Android would.
+// The started service and its poll thread outlive the screen: leaving it ends the process, as Android would.
 Environment.Exit(0);
 
 void PrintScreen()
