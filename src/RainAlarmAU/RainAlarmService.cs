@@ -512,10 +512,10 @@ namespace RainAlarmAU
                 curPosn++;
             }
             // For example, matching "ACT - 64 km Canberra Radar" at index 0 gives 1, its URL.
-            int newRadarName = curPosn + 1; // +1 selects the URL that follows the radar name
-            if (newRadarName < radarAutoCompleteOptions.Length && newRadarName != radarURLIndex)
+            int newRadarURLIndex = curPosn + 1; // +1 selects the URL that follows the radar name
+            if (newRadarURLIndex < radarAutoCompleteOptions.Length && newRadarURLIndex != radarURLIndex)
             {
-                radarURLIndex = newRadarName;
+                radarURLIndex = newRadarURLIndex;
                 // Clearing the history means the next image is not compared against a different
                 // radar's image. binder is set only in OnBind, so this needs a prior bind.
                 for (int i = 0; i < binder.GetLoadRainService().rainImage.Length; i++) // Clear all rain images
