@@ -28,8 +28,8 @@ namespace RainAlarmAU
         public Bitmap[] rainImage = new Bitmap[noRainImages];
         public DateTime[] rainImageDateTime = new DateTime[noRainImages];
         public int reloadRainInMS = 360000; // every six minutes
-        public int rectangleX1 = 0, rectangleX2 = 75; // rectangle of the part of screen the user has selected
-        public int rectangleY1 = 0, rectangleY2 = 75;
+        public int rectangleX1 = 0, rectangleX2 = squareLength; // rectangle of the part of screen the user has selected
+        public int rectangleY1 = 0, rectangleY2 = squareLength;
         // Entries alternate name, URL. A radar name at even index n has its URL at n + 1, and
         // radarURLIndex always points at a URL entry.
         public string[] radarAutoCompleteOptions = new string[]
