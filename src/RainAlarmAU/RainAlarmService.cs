@@ -422,8 +422,7 @@ namespace RainAlarmAU
             {
                 for (int X = 0; X < firstImage.Width; X++)
                 {
-                    int a = firstImage.GetPixel(X, Y), b = secondImage.GetPixel(X, Y);
-                    if (a != b)
+                    if (firstImage.GetPixel(X, Y) != secondImage.GetPixel(X, Y))
                     {
                         return true;
                     }
@@ -529,8 +528,7 @@ namespace RainAlarmAU
         // differ between the branches.
         private void ShowMessage(string Message, bool lightsOn = true)
         {
-            Context context = this;
-            Intent intent = new Intent(context, typeof(RainAlarmActivity));
+            Intent intent = new Intent(this, typeof(RainAlarmActivity));
             intent.AddFlags(ActivityFlags.SingleTop | ActivityFlags.ClearTop);
             // CancelCurrent replaces any earlier pending intent for this request code.
             PendingIntent pendingIntent = PendingIntent.GetActivity(Application.Context, 0, intent, PendingIntentFlags.CancelCurrent);
